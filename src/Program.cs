@@ -9,8 +9,7 @@ namespace XlsConv
         private static int Main(string[] args)
         {
             // A wrong argument count prints usage and still exits with code 0.
-            bool flag = args.Length != 2;
-            if (flag)
+            if (args.Length != 2)
             {
                 System.Console.WriteLine("\nXlsConv v1.0\n> Uso: XlsConv [origem.xls] [destino]");
             }
