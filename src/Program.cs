@@ -37,7 +37,7 @@ namespace XlsConv
                         // sheet number padded to three digits, '~' and the cleaned sheet name. For
                         // example, destination "C:\out\data.csv" and second sheet "Vendas" give
                         // "C:\out\data~002~Vendas.txt".
-                        string sheetFilePath = string.Format("{0}~{1}~{2}.txt", new object[] { Path.Combine(Path.GetDirectoryName(destinationPath), Path.GetFileNameWithoutExtension(destinationPath)), (i + 1).ToString().PadLeft(3, '0'), name });
+                        string sheetFilePath = string.Format("{0}~{1}~{2}.txt", Path.Combine(Path.GetDirectoryName(destinationPath), Path.GetFileNameWithoutExtension(destinationPath)), (i + 1).ToString().PadLeft(3, '0'), name);
                         if (worksheet.Rows.Length == 0)
                         {
                             // An empty sheet still gets an empty file, so every sheet number has a
