@@ -11,7 +11,7 @@ namespace XlsConv
             // A wrong argument count prints usage and still exits with code 0.
             if (args.Length != 2)
             {
-                System.Console.WriteLine("\nXlsConv v1.0\n> Uso: XlsConv [origem.xls] [destino]");
+                Console.WriteLine("\nXlsConv v1.0\n> Uso: XlsConv [origem.xls] [destino]");
             }
             else
             {
@@ -68,10 +68,10 @@ namespace XlsConv
                 {
                     // Any failure exits with code 1, and files already written for earlier sheets
                     // remain.
-                    System.Console.WriteLine("\nXlsConv v1.0 - Erro\n> " + exception.Message);
+                    Console.WriteLine("\nXlsConv v1.0 - Erro\n> " + exception.Message);
                     if (exception.InnerException != null)
                     {
-                        System.Console.WriteLine("> " + exception.InnerException.Message);
+                        Console.WriteLine("> " + exception.InnerException.Message);
                     }
                     return 1;
                 }
